@@ -54,6 +54,11 @@ namespace Together
 			=> obj.CenterPosition = obj.Font.CalcTextureSize(obj.Text, WritingDirection.Horizontal).To2DF() / 2f;
 
 		/// <summary>
+		/// Builds a vector from two floats, for example 0.5F.V(1).
+		/// </summary>
+		internal static Vector2DF V(this float x, float y) => new Vector2DF(x, y);
+
+		/// <summary>
 		/// On ties the earlier element wins. An empty collection returns default(T).
 		/// </summary>
 		public static T MinOne<T, U>(this System.Collections.Generic.IEnumerable<T> collection, System.Func<T, U> selector) where U : System.IComparable<U>

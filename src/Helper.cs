@@ -15,7 +15,7 @@ namespace Together
 
 		private static Random Random = new Random();
 
-		internal static bool IsValidEnvironment() => Environment.OSVersion.Platform == PlatformID.Win32NT;
+		internal static bool IsValidEnvironment() => Environment.OSVersion.Platform == PlatformID.Win32NT || Environment.OSVersion.Platform == PlatformID.Unix;
 		internal static void EnsureDirectoryExists(string path)
 		{
 			if (!Directory.Exists(path)) Directory.CreateDirectory(path);
@@ -79,7 +79,7 @@ namespace Together
 		/// The vector points from obj1's centre to obj2's centre.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public static asd.Vector2DF GetVector(Game.Object obj1, Game.Object obj2) =>
+		public static asd.Vector2DF GetVector(this Game.Object obj1, Game.Object obj2) =>
 			obj2.GetCenterPosition() - obj1.GetCenterPosition();
 
 		// Random

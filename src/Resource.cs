@@ -85,13 +85,11 @@ namespace Together
 			// 同一パスの場合切り替えない
 			if (CurrentBgm == path) return;
 			var loaded = LoadBgm(path);
-			// CurrentBgm is set before StartBgm is called, so the null check below always sees a
-			// non-null value and the fade-in is 1.
-			CurrentBgm = path;
 			// フェードアウトして演奏停止
 			Sound.StopBgm(1);
 			// フェードインして演奏開始
 			Sound.StartBgm(loaded, CurrentBgm == null ? 0 : 1);
+			CurrentBgm = path;
 		}
 
 		/// <summary> BGMを停止 </summary>

@@ -1,7 +1,5 @@
-using sollavex.Altseed.StateManager;
 using Newtonsoft.Json;
 
-using Together.Scenes;
 
 namespace Together.Game {
 	/// <summary>

@@ -412,16 +412,16 @@ namespace Together.Game
         public void Goal()
         {
             // Record.Current.Stages is indexed by the numeric stage id. The next stage is unlocked
-            // only if it is still Unplayed, so Cleared is never downgraded.
+            // only if it is still Locked, so Cleared is never downgraded.
             Record.Current.Stages[int.Parse(Id)] = StageState.Cleared;
-            if (Parameter.Next != null && Record.Current.Stages[int.Parse(Parameter.Next)] == StageState.Unplayed)
+            if (Parameter.Next != null && Record.Current.Stages[int.Parse(Parameter.Next)] == StageState.Locked)
                 Record.Current.Stages[int.Parse(Parameter.Next)] = StageState.Available;
             // Stage 4 unlocks two branches, 5 and 6, in addition to Parameter.Next.
             if (Id == "4")
             {
-                if (Record.Current.Stages[5] == StageState.Unplayed)
+                if (Record.Current.Stages[5] == StageState.Locked)
                     Record.Current.Stages[5] = StageState.Available;
-                if (Record.Current.Stages[6] == StageState.Unplayed)
+                if (Record.Current.Stages[6] == StageState.Locked)
                     Record.Current.Stages[6] = StageState.Available;
             }
 

@@ -1,6 +1,5 @@
 using Together.Menu;
 
-using sollavex.Altseed.StateManager;
 using Newtonsoft.Json;
 
 namespace Together.Game {

@@ -87,7 +87,7 @@ namespace Together.Menu
                 var movePair = item.Key.Substring(1).Split('-');
                 // Routes touching a sealed stage are left out, so the cursor can never reach
                 // sealed stages.
-                if (Record.Current.Stages[int.Parse(movePair[0])] != StageState.Sealed && Record.Current.Stages[int.Parse(movePair[1])] != StageState.Sealed)
+                if (Record.Current.Stages[int.Parse(movePair[0])] != StageState.Locked && Record.Current.Stages[int.Parse(movePair[1])] != StageState.Locked)
                 {
                     routes.Add((movePair[0], movePair[1]), item.Value);
                     // Each route is stored in both directions, with the points reversed for the
