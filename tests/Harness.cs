@@ -31,9 +31,9 @@ namespace Together.Tests
 			finally { asd.Engine.FrameStarted = null; }
 		}
 
-		public static asd.Scene Scene => asd.Engine.CurrentScene;
+		public static asd.Scene CurrentScene => asd.Engine.CurrentScene;
 
-		public static IEnumerable<T> Layers<T>() => Scene.Layers.Where(l => l.IsAlive).OfType<T>();
+		public static IEnumerable<T> Layers<T>() => CurrentScene.Layers.Where(l => l.IsAlive).OfType<T>();
 
 		/// <summary>Waits until the condition holds, failing after the given number of frames.</summary>
 		public static IEnumerable<object> Until(Func<bool> condition, int frames = 600, string what = "condition")
