@@ -71,6 +71,10 @@ namespace Together.Tests
 				pad.SetAxisState(JoystickAxisType.LeftH, 0.3f);
 				yield return null;
 				seen.Add((Input.Menu.Jump, Input.Menu.Right));
+				// The game keeps the last axis values: let the axis rest before the next start.
+				pad.SetAxisState(JoystickAxisType.LeftH, 0);
+				yield return null;
+				yield return null;
 			}
 			Harness.Play(Script());
 
