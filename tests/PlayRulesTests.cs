@@ -115,5 +115,23 @@ namespace Together.Tests
 			}
 			Play(Script());
 		}
+
+		[Fact]
+		public void OnlyAShotOpensTheBossToTheSword()
+		{
+			IEnumerable<object> Script()
+			{
+				foreach (var step in Open("0").Concat(Wait(5))) yield return step;
+				var boss = new Boss(Resource.LoadJson<Dictionary<string, EnemyParameter>>(@"Data\Enemy.json")["Boss"]) { IsUpdated = false };
+				Stage.AddGameObject(boss);
+				var (popo, lily) = (Hero("Popo"), Hero("Lily"));
+				boss.AddDamage(popo);
+				Assert.Equal(10, boss.HP);
+				boss.AddDamage(new Bullet(lily, new Vector2DF(1, 0), lily.Parameter.Attack, typeof(Boss)));
+				boss.AddDamage(popo);
+				Assert.Equal(10 - popo.AttackPower, boss.HP);
+			}
+			Play(Script());
+		}
 	}
 }
