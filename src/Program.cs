@@ -45,7 +45,7 @@ namespace Together
 			// エンジン起動
 			var menuScene = new Together.Menu.MenuScene();
 			menuScene.AddLayer(new Together.Menu.TitleLayer());
-			asd.Engine.ChangeScene(new sollavex.LogoScene(menuScene, 1f), true);
+			asd.Engine.ChangeScene(Array.IndexOf(args, "--debug") >= 0 ? new DebugMenu() : new sollavex.LogoScene(menuScene, 1f), true);
 
 			// UI 処理 & 描画
 			while (asd.Engine.DoEvents())
