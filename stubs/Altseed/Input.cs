@@ -24,6 +24,7 @@ namespace asd
 	public class Keyboard
 	{
 		private readonly HashSet<Keys> Down = new HashSet<Keys>();
+		private readonly HashSet<Keys> Pressed = new HashSet<Keys>();
 		private HashSet<Keys> WasDown = new HashSet<Keys>();
 		private HashSet<Keys> IsDown = new HashSet<Keys>();
 
@@ -32,12 +33,16 @@ namespace asd
 		{
 			if (isDown) Down.Add(key);
 			else Down.Remove(key);
+			if (isDown) Pressed.Add(key);
 		}
 
+		/// <summary>A key pressed and released between two frames is down for one frame.</summary>
 		internal void NextFrame()
 		{
 			WasDown = IsDown;
 			IsDown = new HashSet<Keys>(Down);
+			IsDown.UnionWith(Pressed);
+			Pressed.Clear();
 		}
 
 		public ButtonState GetKeyState(Keys key) => ButtonStates.Next(WasDown.Contains(key), IsDown.Contains(key));
@@ -51,6 +56,7 @@ namespace asd
 	public class Mouse
 	{
 		private bool Down;
+		private bool Pressed;
 		private bool WasDown;
 
 		public Vector2DF Position { get; private set; }
@@ -58,12 +64,18 @@ namespace asd
 
 		/// <summary>What the window's mouse events call.</summary>
 		internal void SetPosition(Vector2DF position) => Position = position;
-		internal void SetLeftButton(bool isDown) => Down = isDown;
+		internal void SetLeftButton(bool isDown)
+		{
+			Down = isDown;
+			Pressed |= isDown;
+		}
 
+		/// <summary>A click between two frames is down for one frame.</summary>
 		internal void NextFrame()
 		{
-			LeftButton.ButtonState = ButtonStates.Next(WasDown, Down);
-			WasDown = Down;
+			LeftButton.ButtonState = ButtonStates.Next(WasDown, Down || Pressed);
+			WasDown = Down || Pressed;
+			Pressed = false;
 		}
 	}
 
