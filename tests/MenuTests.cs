@@ -46,6 +46,25 @@ namespace Together.Tests
 		}
 
 		[Fact]
+		public void APadsOkOnTheTitleOpensTheMainMenuAndRecordsThePad()
+		{
+			IEnumerable<object> Script()
+			{
+				foreach (var step in ToTitle()) yield return step;
+				var pad = new Joystick();
+				Engine.JoystickContainer.SetJoystickAt(0, pad);
+				foreach (var state in new[] { ButtonState.Push, ButtonState.Hold, ButtonState.Release, ButtonState.Free })
+				{
+					pad.SetButtonState(JoystickButtonType.RightDown, state);
+					yield return null;
+				}
+				foreach (var step in Until(() => Layers<MainMenuLayer>().Any(), 5, "main menu")) yield return step;
+				Assert.Equal(InputType.Joystick, Input.InputType);
+			}
+			Play(Script());
+		}
+
+		[Fact]
 		public void TheMainMenuOpensRecordSelectGoesBackAndExitEndsTheProgram()
 		{
 			var endedByTheScript = false;
