@@ -80,6 +80,7 @@ namespace Together.Game {
 		public void SetPostion(Object teller) {
 			// Places the box 80 pixels above the teller, centered horizontally on it.
 			this.Frame.Position = teller.Position + new asd.Vector2DF(teller.Size.X/2, -80);
+			this.Teller = teller as Character;
 		}
 
 		public void SetText(string text) {
