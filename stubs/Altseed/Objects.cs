@@ -6,11 +6,11 @@ using System.Collections.Generic;
 namespace asd
 {
 	[Flags]
-	public enum ChildManagementMode { Nothing = 0, RegistrationToLayer = 1, Disposal = 2, IsUpdated = 4, IsDrawn = 8 }
+	public enum ChildManagementMode { RegistrationToLayer = 1, Disposal = 2, IsUpdated = 4, IsDrawn = 8 }
 	public enum ChildTransformingMode { Nothing, Position, All }
 	[Flags]
-	public enum ChildDrawingMode { Nothing = 0, IsDrawn = 1, Color = 2, DrawingPriority = 4 }
-	public enum TextureFilterType { Nearest, Linear }
+	public enum ChildDrawingMode { IsDrawn = 1, Color = 2, DrawingPriority = 4 }
+	public enum TextureFilterType { Linear }
 	public enum WritingDirection { Horizontal }
 
 	public abstract class Object2D
