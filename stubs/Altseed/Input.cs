@@ -31,9 +31,12 @@ namespace asd
 		/// <summary>What the window's key events call.</summary>
 		internal void SetKey(Keys key, bool isDown)
 		{
-			if (isDown) Down.Add(key);
+			if (isDown)
+			{
+				Down.Add(key);
+				Pressed.Add(key);
+			}
 			else Down.Remove(key);
-			if (isDown) Pressed.Add(key);
 		}
 
 		/// <summary>A key pressed and released between two frames is down for one frame.</summary>
