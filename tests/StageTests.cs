@@ -56,7 +56,7 @@ namespace Together.Tests
 				var drawn = Layers<Layer2D>().SelectMany(l => l.Objects).ToArray();
 				Assert.Equal(Stage.GameObjects.OfType<Character>().Count(), drawn.OfType<HPIndicator>().Count());
 				Assert.Contains(drawn.OfType<TextObject2D>(), t => t.Text == Stage.Parameter.Title);
-				foreach (var step in Wait(30).Concat(Walk(850, 850))) yield return step;
+				foreach (var step in Wait(30).Concat(Walk(2120, 2120))) yield return step;
 				foreach (var step in Until(() => CurrentScene is MenuScene, 600, "back to the map")) yield return step;
 				var record = Record.Load(0);
 				Assert.Equal(new[] { StageState.Cleared, StageState.Available, StageState.Available, StageState.Available },
