@@ -81,6 +81,9 @@ namespace Together.Tests
 			IEnumerable<object> Script()
 			{
 				foreach (var step in Lose()) yield return step;
+				var frozen = Stage.GameObjects.Select(o => o.Position).ToArray();
+				foreach (var step in Wait(30)) yield return step;
+				Assert.Equal(frozen, Stage.GameObjects.Select(o => o.Position).ToArray());
 				var lost = Stage;
 				foreach (var step in Press(Keys.Z).Concat(Until(() => Stage != null && Stage != lost && Stage.GameObjects != null, 120, "retry"))) yield return step;
 				Assert.Equal(("3", 10), (Stage.Id, Hero("Popo").HP));

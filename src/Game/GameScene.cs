@@ -265,9 +265,10 @@ namespace Together.Game
                 Resource.PlaySe(@"SE\Pause.ogg");
             }
 
-            // When the pause layer has died (or never existed), updates are resumed. PauseLayer is
-            // reset to null so the next release can open a new one.
-            if (!IsPaused)
+            // When the pause layer has died (or never existed), updates are resumed, unless the
+            // stage is ending, as game over stops them. PauseLayer is reset to null so the next
+            // release can open a new one.
+            if (!IsPaused && !Terminating)
             {
                 WorldLayer.IsUpdated = true;
                 Conversation.IsUpdated = true;
