@@ -92,6 +92,9 @@ namespace Together.Tests
 				foreach (var step in TalkTo("Madam", "Village_Madam").Concat(TalkTo("Sisters1", "Village_Sisters"))) yield return step;
 				Assert.False(Record.Current.HasThermos);
 				foreach (var step in TalkTo("Gentleman", "Village_Gentleman")) yield return step;
+				Assert.False(Record.Current.HasThermos);
+				Record.Current.Stages[4] = StageState.Cleared;
+				foreach (var step in TalkTo("Gentleman", "Village_Gentleman_0")) yield return step;
 				Assert.True(Record.Current.HasThermos);
 
 				foreach (var step in Walk(700, 700, Keys.A, Keys.Left).Concat(Until(() => OnTheMap, 300, "the map"))) yield return step;

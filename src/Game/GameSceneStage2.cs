@@ -98,8 +98,8 @@ internal sealed class GameSceneStage2 : GameScene {
                 }
 
                 conversation = Scenarios[$"{teller.Id}_{i}"];
-                // Set after any Gentleman talk, so the thermos branch runs at most once.
-                Record.Current.HasThermos = true;
+                // Only pattern 0 hands the thermos over, so it runs at most once.
+                if (i == 0) Record.Current.HasThermos = true;
                 break;
             }
             // 姉妹の会話はそれぞれ0かsisters　今んとこSisters1も存在してるのでこうしました
