@@ -68,6 +68,7 @@ namespace Together.Tests
 		public void TheMainMenuOpensRecordSelectGoesBackAndExitEndsTheProgram()
 		{
 			var endedByTheScript = false;
+			var cancelledOnExit = false;
 			IEnumerable<object> Script()
 			{
 				foreach (var step in ToMainMenu()) yield return step;
@@ -75,13 +76,15 @@ namespace Together.Tests
 				Assert.Single(Layers<RecordSelectLayer>());
 				foreach (var step in Press(Keys.X)) yield return step;
 				Assert.Single(Layers<MainMenuLayer>());
-				foreach (var step in Press(Keys.X)) yield return step;
+				foreach (var step in Press(Keys.Down).Concat(Press(Keys.Down)).Concat(Press(Keys.X))) yield return step;
 				Assert.Single(Layers<TitleLayer>());
+				cancelledOnExit = true;
 				foreach (var step in Press(Keys.Z).Concat(Press(Keys.Down)).Concat(Press(Keys.Down)).Concat(Press(Keys.Z))) yield return step;
 				foreach (var step in Wait(60)) yield return step;
 				endedByTheScript = true;
 			}
 			Play(Script());
+			Assert.True(cancelledOnExit);
 			Assert.False(endedByTheScript);
 		}
 

@@ -60,12 +60,14 @@ namespace Together.Menu
         {
             this.Scene.AddLayer(new TitleLayer());
             this.CanControl = false;
+            // Cancel is not Exit, whatever is selected.
+            this.Selected = 0;
             this.Dispose();
         }
 
         /// <summary>
-        /// OnDispose also runs when disposing after Cancel; the engine closes only when Exit is the
-        /// current selection.
+        /// OnDispose also runs when disposing after Cancel, which clears the selection; the engine
+        /// closes only when Exit was clicked.
         /// </summary>
         protected override void OnDispose()
         {
