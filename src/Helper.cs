@@ -45,7 +45,7 @@ namespace Together
 		{
 			try
 			{
-				EnsureDirectoryExists(Path.GetDirectoryName(Consts.ConfigPath));
+				EnsureDirectoryExists(Path.GetDirectoryName(path));
 				// FileMode.Create truncates an existing file, so the whole object is rewritten
 				// each time.
 				using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None))

@@ -57,17 +57,17 @@ namespace Together.Game
             if (this.AimTarget != null)
             {
                 var ang = this.GetVector(this.AimTarget).Degree - this.Velocity.Degree;
-                while (ang > 180) ang -= 180;
-                while (ang < -180) ang += 180;
+                while (ang > 180) ang -= 360;
+                while (ang < -180) ang += 360;
                 // A dead zone of 3 degrees keeps the bullet from wobbling. It turns at most 0.3
                 // degrees per frame.
                 if (3 < ang)
                 {
-                    this.Velocity.Degree -= 0.3f;
+                    this.Velocity.Degree += 0.3f;
                 }
                 if (ang < -3)
                 {
-                    this.Velocity.Degree += 0.3f;
+                    this.Velocity.Degree -= 0.3f;
                 }
             }
         }

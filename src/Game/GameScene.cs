@@ -165,7 +165,8 @@ namespace Together.Game
             // The keys are hex RGB strings. Each key gets an opaque alpha byte added so it matches
             // the 32-bit pixel values read back. For example, "ff0000" becomes 0xffff0000.
             var dict = Parameter.PixelDictionary.ToDictionary(kv => 0xff000000 + uint.Parse(kv.Key, NumberStyles.HexNumber), kv => kv.Value);
-            var bitmap = new Bitmap(Resource.LoadAsStream(Parameter.Bitmap));
+            using var stream = Resource.LoadAsStream(Parameter.Bitmap);
+            using var bitmap = new Bitmap(stream);
             var data = bitmap.LockBits(new Rectangle(0, 0, bitmap.Size.Width, bitmap.Size.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
             // A negative stride means bottom-up rows, which the flat copy below cannot index as y
             // * Width + x.

@@ -160,7 +160,7 @@ namespace Together.Menu
                     this.MovingCursor = 0;
                 }
             }
-            if (Input.Menu.Pause == InputState.Release)
+            if (Input.Menu.Pause == InputState.Release && this.CanControl)
             {
                 this.Cancel();
             }
