@@ -104,10 +104,10 @@ namespace Together
 				.ToDictionary(kv => kv.Key, kv => kv.Value);
 		}
 
-		public void Apply(string name, int flame)
+		public void Apply(string name, int frame)
 		{
 			// The frame wraps around, so any count that isn't negative loops the animation.
-			var f = flame % FrameCounts[name];
+			var f = frame % FrameCounts[name];
 			foreach (var kv in Objects)
 			{
 				var attr = Attributes[(name, kv.Key)][f];
@@ -140,10 +140,10 @@ namespace Together
 		/// ratio 0 gives the first pose and 1 gives the second. Src is not interpolated and always
 		/// comes from the first animation.
 		/// </summary>
-		public void Blend(string name1, int flame1, string name2, int flame2, float ratio)
+		public void Blend(string name1, int frame1, string name2, int frame2, float ratio)
 		{
-			var f1 = flame1 % FrameCounts[name1];
-			var f2 = flame2 % FrameCounts[name2];
+			var f1 = frame1 % FrameCounts[name1];
+			var f2 = frame2 % FrameCounts[name2];
 			foreach (var kv in Objects)
 			{
 				var attr1 = Attributes[(name1, kv.Key)][f1];

@@ -17,7 +17,7 @@ namespace Together.Game
         public BlockParameter Parameter { get; private set; }
         public TextureAtlas Atlas { get; private set; }
         public bool IsHalfBlock { get; private set; }
-        public Block(TextureAtlas atlas,string id,string surrfix,BlockParameter param)
+        public Block(TextureAtlas atlas,string id,string suffix,BlockParameter param)
         {
             this.Parameter = param;
             this.DrawingPriority = param.DrawingPriority;
@@ -26,7 +26,7 @@ namespace Together.Game
             this.Texture = atlas.Texture;
             // The atlas key is the alias when one is set, otherwise the id, followed by the
             // suffix.
-            this.Src = atlas[(param.Alias ?? id)+surrfix];
+            this.Src = atlas[(param.Alias ?? id)+suffix];
             this.Size = Consts.GridSize;
             // Centers the source image on the grid cell, so a sprite larger than the cell
             // overhangs it evenly on every side.

@@ -16,7 +16,7 @@ namespace Together.Game
         public Vector2DF BeamOffset { get; private set; }
         public Boss(EnemyParameter param) : base("Boss", param)
         {
-            this.InitalizeAnimation("Animation\\Boss_Idle.json", "Animation\\Boss_Run.json");
+            this.InitializeAnimation("Animation\\Boss_Idle.json", "Animation\\Boss_Run.json");
             this.CurrentState = CharacterState.Run;
         }
         /// <summary>

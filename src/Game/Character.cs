@@ -198,7 +198,7 @@ namespace Together.Game
         protected CharacterState OldState { get; set; }
         protected int CurrentCount { get; set; }
         protected System.Collections.Generic.IEnumerator<bool> AnimationCoroutine { get; private set; }
-        protected void InitalizeAnimation(params string[] animations)
+        protected void InitializeAnimation(params string[] animations)
         {
             this.Animation = new Animation(@"Animation\Priority.json", animations);
             // The rig is anchored at the bottom center of the actor.

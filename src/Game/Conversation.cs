@@ -77,7 +77,7 @@ namespace Together.Game {
 			}
 		}
 
-		public void SetPostion(Object teller) {
+		public void SetPosition(Object teller) {
 			// Places the box 80 pixels above the teller, centered horizontally on it.
 			this.Frame.Position = teller.Position + new asd.Vector2DF(teller.Size.X/2, -80);
 			this.Teller = teller as Character;

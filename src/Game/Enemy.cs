@@ -46,7 +46,7 @@ namespace Together.Game
 
             // IdをそのままImageAtlasに適用したアニメーションファイル名とみなす
             if (Id != "Boss")
-                InitalizeAnimation($"Animation\\{Id}_Idle.json");
+                InitializeAnimation($"Animation\\{Id}_Idle.json");
             CurrentState = CharacterState.Idle;
             // The coroutine is built here but first runs on the first update, so code inside it
             // before the first yield sees the position set after construction.

@@ -55,7 +55,7 @@ namespace Together.Game
         protected GameScene() { }
 
         /// <summary>
-        /// Stage ids must be numeric strings, because Initalize and Goal pass them to int.Parse.
+        /// Stage ids must be numeric strings, because Initialize and Goal pass them to int.Parse.
         /// Ids without a dedicated subclass fall back to the plain GameScene.
         /// </summary>
         public static GameScene Create(string id)
@@ -93,12 +93,12 @@ namespace Together.Game
         {
             // The stage is built when the scene starts updating, not in Create, so Id has already
             // been assigned.
-            Initalize(this.Id);
+            Initialize(this.Id);
             Resource.ChangeBgm(Parameter.Bgm);
             Record.Current.LastTry = Id;
         }
 
-        private void Initalize(string id)
+        private void Initialize(string id)
         {
             // A KeyNotFoundException is thrown here if Stage.json has no entry for this id.
             Parameter = Resource.LoadJson<Dictionary<string, StageParameter>>(@"Data\Stage.json")[id];
@@ -142,7 +142,7 @@ namespace Together.Game
             }
 
             TitleCoroutine = CreateTitleCoroutine();
-            GoalCoroutine = CreateGoalCoroutinue();
+            GoalCoroutine = CreateGoalCoroutine();
         }
 
         private void CreateBackgroundObjects()
@@ -338,7 +338,7 @@ namespace Together.Game
             {
                 var scenario = queue.Dequeue();
                 // Each Teller must match the Id of a character in the stage, or First throws.
-                Conversation.SetPostion(GameObjects.OfType<Character>().First(c => c.Id == scenario.Teller));
+                Conversation.SetPosition(GameObjects.OfType<Character>().First(c => c.Id == scenario.Teller));
                 Conversation.SetText(scenario.Content);
                 while (true)
                 {
@@ -366,7 +366,7 @@ namespace Together.Game
             yield return true;
         }
 
-        protected IEnumerator<bool> CreateGoalCoroutinue()
+        protected IEnumerator<bool> CreateGoalCoroutine()
         {
             // The first yield delays the goal lookup until after the scene has finished
             // initialising.
@@ -391,7 +391,7 @@ namespace Together.Game
                 // to face each other. Players at equal X get no new input.
                 if (player.Position.X > player.Partner.Position.X) PlayerControllers[player.Id] = new Input(InputState.Free, InputState.Free, InputState.Push, InputState.Free, InputState.Free, InputState.Free, InputState.Free);
                 if (player.Position.X < player.Partner.Position.X) PlayerControllers[player.Id] = new Input(InputState.Free, InputState.Free, InputState.Free, InputState.Push, InputState.Free, InputState.Free, InputState.Free);
-                player.onGoalCircle = true;
+                player.OnGoalCircle = true;
             }
             yield return false;
 

@@ -57,7 +57,7 @@ namespace Together.Game
 
         IEnumerator<bool> CreateCoroutine()
         {
-            var bossPram = Resource.LoadJson<Dictionary<string, EnemyParameter>>(@"Data\Enemy.json")["Boss"];
+            var bossParam = Resource.LoadJson<Dictionary<string, EnemyParameter>>(@"Data\Enemy.json")["Boss"];
             var brickParam = Resource.LoadJson<Dictionary<string, BlockParameter>>(@"Data\Block.json")["Brick"];
             var scenarios = Resource.LoadJson<Dictionary<string, Scenario[]>>(@"Data\Scenario.json")
                 .Where(kv => kv.Key.StartsWith("BeforeBoss")).OrderBy(kv => kv.Key).Select(kv=>kv.Value).ToArray();
@@ -104,7 +104,7 @@ namespace Together.Game
 
             // ボスが落ちてくる
             Resource.PlaySe(@"SE\BossDamaged1.ogg");
-            var boss = new Boss(bossPram);
+            var boss = new Boss(bossParam);
             // The boss appears at column 34 and the script waits until it has moved left past
             // column 26.
             boss.Position = new Vector2DF(34, 3) * Consts.GridSize.To2DF();

@@ -23,7 +23,7 @@ internal class Npc : Character {
         this.MotionType = Parameter.MotionType;
 
         this.Direction = Parameter.IntialDirection;
-        this.InitalizeAnimation(@"Animation\" + id + @"_Idle.json");
+        this.InitializeAnimation(@"Animation\" + id + @"_Idle.json");
 
         // The NPC starts hidden.
         this.IsDrawn = false;

@@ -127,7 +127,7 @@ namespace Together.Game
         float ParamGravity;
         private System.Collections.Generic.IEnumerator<bool> AutoRunCoroutine;
 
-        public bool onGoalCircle { get; set; }
+        public bool OnGoalCircle { get; set; }
         public bool AutoRunning { get; private set; }
         public bool IsWasted { get; private set; }
 
@@ -155,7 +155,7 @@ namespace Together.Game
                 .Select(State2Str)
                 .Select(x => $"Animation\\{x}.json")
                 .ToArray();
-            InitalizeAnimation(animes);
+            InitializeAnimation(animes);
 
             // Players start hidden.
             IsDrawn = false;
@@ -253,7 +253,7 @@ namespace Together.Game
                     MovingState = CharacterState.Jump;
                     vel.Y = -JumpVelocity.Y;
                     Gravity = ParamGravity;
-                    if (!onGoalCircle) Resource.PlaySe(@"SE\Jump2.ogg");
+                    if (!OnGoalCircle) Resource.PlaySe(@"SE\Jump2.ogg");
                 }
             }
             else
@@ -290,7 +290,7 @@ namespace Together.Game
                     MovingState = CharacterState.Jump;
                     vel.Y = -JumpVelocity.Y;
                     Gravity = ParamGravity;
-                    if (!onGoalCircle) Resource.PlaySe(@"SE\Jump2.ogg");
+                    if (!OnGoalCircle) Resource.PlaySe(@"SE\Jump2.ogg");
                 }
             }
             else

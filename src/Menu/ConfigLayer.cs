@@ -23,7 +23,7 @@ namespace Together.Menu
 			this.SeFormatString = this.Buttons[0].Text;
 			this.BgmFormatString = this.Buttons[1].Text;
 
-			this.UpDateButtonTexts();
+			this.UpdateButtonTexts();
 
 			this.SetHeader("Config", font);
 		}
@@ -81,7 +81,7 @@ namespace Together.Menu
 				}
 			}
 
-			this.UpDateButtonTexts();
+			this.UpdateButtonTexts();
 		}
 
 		/// <summary>
@@ -95,7 +95,7 @@ namespace Together.Menu
 			this.Dispose();
 		}
 
-		private void UpDateButtonTexts()
+		private void UpdateButtonTexts()
 		{
 			this.Buttons[0].SetText(string.Format(this.SeFormatString, Sound.SeVolume));
 			this.Buttons[1].SetText(string.Format(this.BgmFormatString, Sound.BgmVolume));
