@@ -30,10 +30,10 @@ namespace Together
 		{
 			Texture2D texture = null;
 			string textureName = null;
-			int frameCount = 0;
+			int partCount = 0;
 			Attributes = new Dictionary<(string, string), Attribute[]>();
 			var objects = new Dictionary<string, TextureObject2D>();
-			var fcd = new Dictionary<string, int>();
+			var frameCounts = new Dictionary<string, int>();
 
 			foreach (var path in paths)
 			{
@@ -41,7 +41,7 @@ namespace Together
 
 				var ssa = json["animation"]["ssa"];
 				var images = json["images"];
-				var _parts = json["animation"]["parts"].Values<string>().ToArray();
+				var partNames = json["animation"]["parts"].Values<string>().ToArray();
 				var name = json["name"].Value<string>();
 				if (images.Count() != 1)
 					throw new NotImplementedException("Multi Texture");
@@ -49,24 +49,24 @@ namespace Together
 				AssignToDefault(ref textureName, images[0].Value<string>());
 				texture = (texture == null) ?
 					Engine.Graphics.CreateTexture2D("Texture\\" + textureName) : texture;
-				// This is ssa[0]'s entry count, which the loop below uses as the number of parts.
-				AssignToDefault(ref frameCount, ssa[0].Count());
+				// ssa[0] holds one entry per part.
+				AssignToDefault(ref partCount, ssa[0].Count());
 
 
 				// The last ssa entry is not counted as a frame.
-				var _fc = ssa.Count() - 1;
-				fcd[name] = _fc;
+				var frameCount = ssa.Count() - 1;
+				frameCounts[name] = frameCount;
 
-				for (var j = 0; j < frameCount; ++j)
+				for (var j = 0; j < partCount; ++j)
 				{
-					var ssas = new Attribute[_fc];
-					for (var i = 0; i < _fc; ++i)
-						ssas[i] = new Attribute(ssa[i][j].Values<float>().ToArray());
+					var attributes = new Attribute[frameCount];
+					for (var i = 0; i < frameCount; ++i)
+						attributes[i] = new Attribute(ssa[i][j].Values<float>().ToArray());
 
 					// PartId is offset by one into the parts name list; the "root" part is given
 					// no drawable object.
-					var key = _parts[ssas[0].PartId + 1];
-					Attributes[(name, key)] = ssas;
+					var key = partNames[attributes[0].PartId + 1];
+					Attributes[(name, key)] = attributes;
 
 					if (objects.ContainsKey(key) || key == "root")
 					{
@@ -83,7 +83,7 @@ namespace Together
 			}
 
 			Objects = new ReadOnlyDictionary<string, TextureObject2D>(objects);
-			FrameCounts = new ReadOnlyDictionary<string, int>(fcd);
+			FrameCounts = new ReadOnlyDictionary<string, int>(frameCounts);
 			LoadPriority(priorityPath, Objects.Keys);
 		}
 

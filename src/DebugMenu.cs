@@ -58,13 +58,13 @@ namespace Together
             for (var i = 0; i < Consts.NumStage; ++i)
             {
                 // A copy made per loop pass, so each lambda captures its own stage id.
-                var _i = i;
-                var text = stages[_i.ToString()].Title;
+                var stageId = i;
+                var text = stages[stageId.ToString()].Title;
                 if (i == 0) text = "テスト用";
                 if (i == 1) text = "プロローグ";
                 if (i == 10) text = "エピローグ";
                 // The stage is built only when the link is clicked.
-                AddLink(text, () => Engine.ChangeScene(GameScene.Create(_i.ToString())), ref setup);
+                AddLink(text, () => Engine.ChangeScene(GameScene.Create(stageId.ToString())), ref setup);
             }
             NextColumn(ref setup);
             AddLink("ダミーセーブ生成", () =>
@@ -95,16 +95,16 @@ namespace Together
         /// <summary>
         /// Stacks links downward 50 px apart.
         /// </summary>
-        private void AddLink(string text, Action onclick, ref LinkSetup a)
+        private void AddLink(string text, Action onclick, ref LinkSetup setup)
         {
-            Layer.AddObject(new Link(a.font, text, onclick, a.pos));
-            a.pos += new Vector2DF(0, 50);
+            Layer.AddObject(new Link(setup.font, text, onclick, setup.pos));
+            setup.pos += new Vector2DF(0, 50);
         }
 
-        private static void NextColumn(ref LinkSetup a)
+        private static void NextColumn(ref LinkSetup setup)
         {
             // Starts a new column 300 px to the right, back at the top.
-            a.pos = new Vector2DF(a.pos.X + 300, 100);
+            setup.pos = new Vector2DF(setup.pos.X + 300, 100);
         }
 
         private class Link : TextObject2D

@@ -61,7 +61,7 @@ namespace Together
 		/// instance.
 		/// </summary>
 		internal static asd.Transition Transition => new asd.TransitionFade(1, 1);
-		internal static asd.Transition Transition2 => new asd.TransitionFade(1, 2.3f);
+		internal static asd.Transition GoalTransition => new asd.TransitionFade(1, 2.3f);
 
 		/// <summary>
 		/// Axis-aligned box overlap. Edges that only touch count as overlapping because the tests

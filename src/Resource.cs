@@ -71,12 +71,12 @@ namespace Together
 		{
 			// The parameter table is loaded lazily on the first call and then cached.
 			BGMParameters = BGMParameters ?? LoadJson<ReadOnlyDictionary<string, BgmParameter>>(@"Data\BGM.json");
-			var tmp = asd.Engine.Sound.CreateSoundSource(path, false);
-			tmp.IsLoopingMode = true;
+			var source = asd.Engine.Sound.CreateSoundSource(path, false);
+			source.IsLoopingMode = true;
 			// Every BGM path must have an entry in BGM.json, or the indexer throws.
-			tmp.LoopStartingPoint = BGMParameters[path].LoopStart;
-			tmp.LoopEndPoint = BGMParameters[path].LoopEnd;
-			return tmp;
+			source.LoopStartingPoint = BGMParameters[path].LoopStart;
+			source.LoopEndPoint = BGMParameters[path].LoopEnd;
+			return source;
 		}
 
 		/// <summary> BGMを変更 </summary>

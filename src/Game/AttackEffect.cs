@@ -7,14 +7,14 @@ namespace Together.Game {
 		private TextureAtlas Atlas;
 		private string Name;
 		private int Count;
-		private int Num;
+		private int FrameCount;
 
 		public AttackEffect(TextureAtlas atlas, string name) {
 			this.Atlas = atlas;
 			this.Name = name;
 			// Frame count is the number of atlas keys containing the effect name; keys are
 			// expected as name0, name1 and so on.
-			this.Num = this.Atlas.Keys.Count((string k) => k.Contains(name));
+			this.FrameCount = this.Atlas.Keys.Count((string k) => k.Contains(name));
 			this.Count = 0;
 			this.DrawingPriority = 100;
 		}
@@ -23,7 +23,7 @@ namespace Together.Game {
 			// Each atlas frame is shown for two updates, so an effect with 3 frames lasts 6
 			// updates before disposing itself.
 			this.Src = this.Atlas[$"{this.Name}{this.Count++ / 2}"];
-			if (this.Count / 2 == this.Num) {
+			if (this.Count / 2 == this.FrameCount) {
 				base.Dispose();
 			}
 			var p = this.Parent as Player;

@@ -431,7 +431,7 @@ namespace Together.Game
 
             var menu = new MenuScene();
             menu.AddLayer(new StageSelectLayer());
-            asd.Engine.ChangeSceneWithTransition(menu, Helper.Transition2, true);
+            asd.Engine.ChangeSceneWithTransition(menu, Helper.GoalTransition, true);
         }
 
         protected void GameOver()

@@ -161,8 +161,8 @@ internal sealed class GameSceneStage2 : GameScene {
         // The conversation starts only after both players have stopped running.
         this.ConversationCoroutine = CreateConversationCoroutine(conv);
         
-        foreach (var kv in this.Players) {
-            kv.ControllerType = PlayerControllerType.User;
+        foreach (var player in this.Players) {
+            player.ControllerType = PlayerControllerType.User;
         }
 
         yield return true;

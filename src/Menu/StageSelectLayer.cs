@@ -68,11 +68,11 @@ namespace Together.Menu
             this.Positions = new ReadOnlyDictionary<string, Vector2DF>(json.Stages.ToDictionary(m => m.Key.Substring(1), m => m.Value));
             foreach (var item in this.Positions)
             {
-                var id = Record.Current.Stages[int.Parse(item.Key)].ToString();
+                var state = Record.Current.Stages[int.Parse(item.Key)].ToString();
                 var stage = new TextureObject2D()
                 {
                     Texture = Resource.InterfaceTextureAtlas.Texture,
-                    Src = Resource.InterfaceTextureAtlas[$"Stage{id}"],
+                    Src = Resource.InterfaceTextureAtlas[$"Stage{state}"],
                     Position = item.Value,
                     DrawingPriority = 100
                 };
@@ -167,12 +167,12 @@ namespace Together.Menu
 
             if (this.MovingCursor.HasValue)
             {
-                var routes = this.Routes[(this.MovingSrc, this.MovingDst)];
+                var route = this.Routes[(this.MovingSrc, this.MovingDst)];
                 // Moves one route point per frame, and Current changes only once the last point is
                 // passed.
-                if (this.MovingCursor < routes.Length)
+                if (this.MovingCursor < route.Length)
                 {
-                    this.Cursor.Position = routes[this.MovingCursor.Value];
+                    this.Cursor.Position = route[this.MovingCursor.Value];
                     this.MovingCursor = this.MovingCursor + 1;
                 }
                 else

@@ -47,8 +47,8 @@ namespace Together.Menu
         {
             // Alpha is 255 * (1 - cos^4), so the prompt fades to invisible around each peak of the
             // cosine and stays mostly visible between them.
-            var tmp = Math.Cos(Count++ / 9.022957403635012 / 4);
-            this.Prompt.SetAlpha((int)(255 - 255 * tmp * tmp * tmp * tmp));
+            var cos = Math.Cos(Count++ / 9.022957403635012 / 4);
+            this.Prompt.SetAlpha((int)(255 - 255 * cos * cos * cos * cos));
 
             var select = Input.GetInputTypeOnTitle();
             if (this.CanControl && select.HasValue)

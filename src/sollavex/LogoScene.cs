@@ -15,10 +15,10 @@ namespace sollavex
 		/// Frame counts for each phase: swing-down, flattening, logo fade-in and hold; at one
 		/// coroutine step per update, the whole intro lasts 230 updates.
 		/// </summary>
-		const int MCount = 90;
-		const int MCount2 = 30;
-		const int MCount3 = 30;
-		const int MCount4 = 80;
+		const int SwingCount = 90;
+		const int FlattenCount = 30;
+		const int FadeInCount = 30;
+		const int HoldCount = 80;
 
 		private Scene NextScene;
 		private float Fadein;
@@ -27,8 +27,8 @@ namespace sollavex
 		private Layer3D Layer;
 		private IEnumerator Coroutine;
 
-		private Color Color;
-		private Color Color2;
+		private Color LeafColor;
+		private Color LogoColor;
 
 		private Vector2DF[] Vertex2D = new Vector2DF[4];
 		private Vector3DF[] Vertex3D = new Vector3DF[4];
@@ -45,8 +45,8 @@ namespace sollavex
 			UV[2] = new Vector2DF(1, 1);
 			UV[3] = new Vector2DF(0, 1);
 
-			Color = new Color(255, 255, 255, 255);
-			Color2 = new Color(255, 255, 255, 0);
+			LeafColor = new Color(255, 255, 255, 255);
+			LogoColor = new Color(255, 255, 255, 0);
 		}
 
 		protected override void OnRegistered()
@@ -84,15 +84,15 @@ namespace sollavex
 			Coroutine.MoveNext();
 			Layer.DrawSpriteAdditionally(
 				Vertex3D[0], Vertex3D[1], Vertex3D[2], Vertex3D[3],
-				Color, Color, Color, Color,
+				LeafColor, LeafColor, LeafColor, LeafColor,
 				UV[0], UV[1], UV[2], UV[3],
 				LeafTexture, AlphaBlendMode.Opacity, false, false
 				);
 			// Drawn second, with the same vertices, so the logo sits over the leaf; its alpha
-			// comes from Color2, which starts at 0.
+			// comes from LogoColor, which starts at 0.
 			Layer.DrawSpriteAdditionally(
 				Vertex3D[0], Vertex3D[1], Vertex3D[2], Vertex3D[3],
-				Color2, Color2, Color2, Color2,
+				LogoColor, LogoColor, LogoColor, LogoColor,
 				UV[0], UV[1], UV[2], UV[3],
 				LogoTexture, AlphaBlendMode.Blend, false, false
 				);
@@ -105,10 +105,10 @@ namespace sollavex
 			// Half-depth of the quad; the front edge sits at z = +Sqrt2 and the back edge at z =
 			// -Sqrt2.
 			var Sqrt2 = (float)Math.Sqrt(2);
-			for (var t = 0; t < MCount; ++t)
+			for (var t = 0; t < SwingCount; ++t)
 			{
 				var center = new Vector2DF();
-				var p = t / (float)MCount;
+				var p = t / (float)SwingCount;
 				// The cube root makes the swing fast at first and slow near the end. At p = 0.125,
 				// r = 0.5 and scale = sin(2.5π) = 1.
 				var r = Math.Pow(p, 1 / 3.0);
@@ -138,9 +138,9 @@ namespace sollavex
 				yield return null;
 			}
 
-			for (var t = 0; t < MCount2; ++t)
+			for (var t = 0; t < FlattenCount; ++t)
 			{
-				var p = t / (float) MCount2;
+				var p = t / (float) FlattenCount;
 
 				for (var i = 0; i < 4; ++i)
 				{
@@ -158,15 +158,15 @@ namespace sollavex
 				yield return null;
 			}
 
-			for (var t = 0; t < MCount3; ++t)
+			for (var t = 0; t < FadeInCount; ++t)
 			{
 				// Alpha rises in steps of about 8.5 and reaches 247 at the last step, so the cast
 				// to byte never overflows.
-				var col = (byte)(256 * t / MCount3);
-				Color2 = new Color(255, 255, 255, col);
+				var col = (byte)(256 * t / FadeInCount);
+				LogoColor = new Color(255, 255, 255, col);
 				yield return null;
 			}
-			for (var t = 0; t < MCount4; ++t)
+			for (var t = 0; t < HoldCount; ++t)
 				yield return null;
 
 			// Runs once after the 80 hold frames. After that the enumerator is exhausted, so
