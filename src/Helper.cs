@@ -124,7 +124,7 @@ namespace Together
 		}
 
 
-		/// <sumary> 参考:矩形-線分の交点 </sumary>
+		/// <summary> 参考:矩形-線分の交点 </summary>
 		public static bool HasLineIntersection(asd.RectF rect, asd.Vector2DF lineSource, asd.Vector2DF lineVector)
 		{
 			// 矩形の[x,y],[x+width,y],[x+width,y+height],[x,y+height]を時計回りに見た時の線分を特定する

@@ -110,7 +110,7 @@ namespace Together.Game
         {
             while (true)
             {
-                foreach (var d in Riders) d.Position += new Vector2DF(2, 0); ;
+                foreach (var d in Riders) d.Position += new Vector2DF(2, 0);
                 yield return false;
             }
         }

@@ -90,7 +90,7 @@ namespace Together.Game
                 this.HP -= source.AttackPower;
                 this.KnockbackRemain = 15;
                 // The knockback pushes away from the source along X with 0.3 of its knock power.
-                this.KnockbackAccel = 0.3f * source?.KnockPower * (source.GetVector(this).X > 0 ? 1 : -1);
+                this.KnockbackAccel = 0.3f * source.KnockPower * (source.GetVector(this).X > 0 ? 1 : -1);
                 Resource.PlaySe("SE\\BossDamaged2.ogg");
                 this.Color = new Color(255, 50, 50);
             }

@@ -144,7 +144,7 @@ namespace Together.Game
             // Half blocks block only from above; the actor can pass through them from below and
             // from the sides.
             if (block1?.IsHalfBlock == true) block1 = null;
-            if (block2?.IsHalfBlock == true) block2 = null; ;
+            if (block2?.IsHalfBlock == true) block2 = null;
             var l = ((block1 == null ? null : (float?)(block1.Position.Y + Consts.GridSize.Y) - (this.Position.Y)) ?? -99999);
             var r = ((block2 == null ? null : (float?)(block2.Position.Y + Consts.GridSize.Y) - (this.Position.Y)) ?? -99999);
             if (l > 0 || r > 0)
@@ -306,7 +306,7 @@ namespace Together.Game
             RectF src = Resource.InterfaceTextureAtlas["HpBarOn"];
             // The bar is cropped to the fraction of HP left. Negative HP shows as empty. For
             // example, 30 of 60 HP shows half the width.
-            src.Width *= (float)Math.Max(Owner.HP, 0) / (float)Owner.Parameter.HP;
+            src.Width *= (float)Math.Max(Owner.HP, 0) / Owner.Parameter.HP;
             this.MainBar.Src = src;
         }
 

@@ -37,9 +37,8 @@ namespace Together.Game {
 			// Centering the origin makes Position the frame's middle, so child offsets are
 			// relative to that middle.
 			this.Frame.CenterPosition = this.Frame.Src.Size / 2;
-			var f = asd.Engine.Graphics.CreateFont(@"Font\Conversation.aff");
 			this.TextObject = new asd.TextObject2D {
-				Font = f,
+				Font = asd.Engine.Graphics.CreateFont(@"Font\Conversation.aff"),
 				Color = new asd.Color(50, 30, 0),
 				Position = -this.Frame.Src.Size / 2 * new asd.Vector2DF(0.9F, 0.7F)
 			};

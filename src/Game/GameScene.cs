@@ -298,7 +298,7 @@ namespace Together.Game
 
             var title = new asd.TextObject2D { Font = asd.Engine.Graphics.CreateFont(@"Font\Button.aff"), Position = asd.Engine.WindowSize.To2DF() / 2, Text = Parameter.Title };
             title.DrawingPriority = 100000;
-            title.Color = new asd.Color(106, 57, 6);
+            title.Color = Consts.HeaderColor;
             title.SetCenterPositionCenter();
             view.AddObject(title);
 

@@ -26,7 +26,7 @@ internal sealed class GameSceneStage2 : GameScene {
 
         foreach (var p in this.Players) p.HasWeapon = false;
         
-        Npcs = GameObjects.OfType<Npc>().ToArray().AsEnumerable();
+        Npcs = GameObjects.OfType<Npc>().ToArray();
     }
 
     protected override void OnUpdating() {

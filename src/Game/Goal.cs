@@ -13,7 +13,7 @@ internal sealed class Goal : Object {
     public Goal(TextureAtlas atlas) {
         this.Atlas = atlas;
         this.Texture = atlas.Texture;
-        this.Src = atlas[$"Goal0"];
+        this.Src = atlas["Goal0"];
         // 72,65 is the pivot used for drawing.
         this.CenterPosition = new Vector2DF(72, 65);
         this.DrawingPriority = 20000;

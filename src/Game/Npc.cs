@@ -65,7 +65,7 @@ internal class Npc : Character {
 
         // 会話を開始
         if (this.Balloon.IsShown && Input.Current(result.Player.Id).Attack == InputState.Release && !Scene.Conversation.IsTalking) {
-            ((Scene as GameSceneStage2)!).StartConversation(result.Player, this);
+            (Scene as GameSceneStage2).StartConversation(result.Player, this);
         }
     }
 }

@@ -345,7 +345,7 @@ namespace Together.Game
             {
                 HP -= source.AttackPower;
                 KnockbackRemain = 20;
-                KnockbackAccel = source == null ? (float?)null : source.KnockPower * (Helper.GetVector(source, this).X > 0 ? 1 : -1);
+                KnockbackAccel = source.KnockPower * (Helper.GetVector(source, this).X > 0 ? 1 : -1);
             }
             else
             {

@@ -53,7 +53,7 @@ namespace Together.Menu
 		}
 		private void SkipPrologue()
 		{
-			Record.Current.LastTry = 2.ToString();
+			Record.Current.LastTry = "2";
 			SurrenderGame();
 		}
 	}
