@@ -7,7 +7,7 @@ using static Together.Tests.Harness;
 
 namespace Together.Tests
 {
-	/// <summary>Job 16: the debug menu, started from the command line and clicked with the mouse.</summary>
+	/// <summary>The debug menu, started from the command line and clicked with the mouse.</summary>
 	public class DebugMenuTests
 	{
 		private static IEnumerable<object> Click(float x, float y)

@@ -9,7 +9,7 @@ using static Together.Tests.Harness;
 
 namespace Together.Tests
 {
-	/// <summary>Jobs 1 to 5 and 7: the start, the title, the menus, the config and the map.</summary>
+	/// <summary>The start, the title, the menus, the config and the map.</summary>
 	public class MenuTests
 	{
 		internal static string CurrentBgm => (string)typeof(Resource).GetField("CurrentBgm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);

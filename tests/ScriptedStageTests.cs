@@ -10,7 +10,7 @@ using static Together.Tests.StageTests;
 
 namespace Together.Tests
 {
-	/// <summary>Jobs 5, 6 and 11 to 15: the prologue, the village, the waterfall, the desert, the boss and the epilogue.</summary>
+	/// <summary>The prologue, the village, the waterfall, the desert, the boss and the epilogue.</summary>
 	public class ScriptedStageTests
 	{
 		/// <summary>Advances every conversation with Ok until the condition holds.</summary>

@@ -9,7 +9,7 @@ using static Together.Tests.Harness;
 
 namespace Together.Tests
 {
-	/// <summary>Jobs 7 to 10: a stage from the map to its goal, game over and pause.</summary>
+	/// <summary>A stage from the map to its goal, game over and pause.</summary>
 	public class StageTests
 	{
 		internal static GameScene Stage => CurrentScene as GameScene;

@@ -74,8 +74,8 @@ namespace Together.Game
         {
             int currentDir = 1;
             var initPos = this.Position;
-            // The squared length of one cell along the travel axis. With a 32-pixel grid and a
-            // unit velocity this is 1024, so the block travels a little more than one cell from
+            // The squared length of one cell along the travel axis. With the 72-pixel grid and a
+            // unit velocity this is 5184, so the block travels a little more than one cell from
             // its start before turning back.
             float range = (Consts.GridSize.To2DF() * velocity).SquaredLength;
 

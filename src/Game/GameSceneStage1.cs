@@ -108,7 +108,7 @@ internal sealed class GameSceneStage1 : GameScene {
         this.PlayerControllers["Popo"] = new Input(InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Push, InputState.Free, InputState.Free);
         // Popoが着地する直前に誘導、Popoは誘導中操作不能にしたいため、あえてPushにしないでいる 
         for (int i = 0; i < pPopo.Parameter.Jump.Duration * 3; ++i) yield return false;
-        // Jump is pressed once, then after three jump durations right is held for one frame to
+        // Jump is pressed once, then after three jump durations left is held for one frame to
         // steer Popo before landing.
         this.PlayerControllers["Popo"] = new Input(InputState.Free, InputState.Free, InputState.Hold, InputState.Free, InputState.Free, InputState.Free, InputState.Free);
         yield return false;
@@ -120,12 +120,12 @@ internal sealed class GameSceneStage1 : GameScene {
             while (conv.MoveNext()) yield return false;
         }
 
-        // Holding the fourth input for a single frame performs one scripted step.
+        // Right is held for a single frame, one scripted step.
         this.PlayerControllers["Popo"] = new Input(InputState.Free, InputState.Free, InputState.Free, InputState.Hold, InputState.Free, InputState.Free, InputState.Free);
         yield return false;
         this.PlayerControllers["Popo"] = new Input(InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Free);
 
-        // Lily presses the sixth input for one frame, then it is released.
+        // Lily presses Attack for one frame, then it is released.
         this.PlayerControllers["Lily"] = new Input(InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Push, InputState.Free);
         yield return false;
         this.PlayerControllers["Lily"] = new Input(InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Free, InputState.Free);

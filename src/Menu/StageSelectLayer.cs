@@ -85,8 +85,8 @@ namespace Together.Menu
             {
                 // Route keys are a prefix character followed by "a-b" stage ids.
                 var movePair = item.Key.Substring(1).Split('-');
-                // Routes touching a sealed stage are left out, so the cursor can never reach
-                // sealed stages.
+                // Routes touching a locked stage are left out, so the cursor can never reach
+                // locked stages.
                 if (Record.Current.Stages[int.Parse(movePair[0])] != StageState.Locked && Record.Current.Stages[int.Parse(movePair[1])] != StageState.Locked)
                 {
                     routes.Add((movePair[0], movePair[1]), item.Value);
@@ -98,7 +98,7 @@ namespace Together.Menu
                     // positive. For example, 80 degrees gives (485 / 90) % 4 = 1, which is down in
                     // screen coordinates.
                     var key = ((int)(dir.Degree + 360 + 45) / 90) % 4;
-                    // Dictionary.Add throws if two unsealed routes from one stage snap to the same
+                    // Dictionary.Add throws if two open routes from one stage snap to the same
                     // direction.
                     connections.Add((movePair[0], key), movePair[1]);
                     dir = this.Positions[movePair[0]] - this.Positions[movePair[1]];
@@ -117,7 +117,7 @@ namespace Together.Menu
             };
             this.AddObject(this.Cursor);
 
-            // Every route is drawn, sealed ones included, as line segments between consecutive
+            // Every route is drawn, locked ones included, as line segments between consecutive
             // points.
             foreach (var item in json.Routes)
             {
