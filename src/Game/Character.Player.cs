@@ -12,10 +12,9 @@ namespace Together.Game {
 		public override IEnumerator<int> CreateCoroutine() {
 			var player = this.Owner as Player;
 			var param = player.Parameter;
-			AttackEffect AttackEffect;
 			var range = param.Attack.Range.Value;
-			AttackEffect = new AttackEffect(player.Scene.EffectAtlas, param.Attack.Effect);
-			player.AddDrawnChild(AttackEffect, asd.ChildManagementMode.RegistrationToLayer | asd.ChildManagementMode.Disposal | asd.ChildManagementMode.IsUpdated, asd.ChildTransformingMode.All, asd.ChildDrawingMode.DrawingPriority);
+			var effect = new AttackEffect(player.Scene.EffectAtlas, param.Attack.Effect);
+			player.AddDrawnChild(effect, asd.ChildManagementMode.RegistrationToLayer | asd.ChildManagementMode.Disposal | asd.ChildManagementMode.IsUpdated, asd.ChildTransformingMode.All, asd.ChildDrawingMode.DrawingPriority);
 			yield return 0;
 			Resource.PlaySe(@"SE\Sword.ogg");
 			for (var i = 1; i <= param.Attack.Interval; i++) {
@@ -39,8 +38,8 @@ namespace Together.Game {
 		public override IEnumerator<int> CreateCoroutine() {
 			var player = this.Owner as Player;
 			var param = player.Parameter;
-			var AttackEffect = new AttackEffect(player.Scene.EffectAtlas, param.Attack.Effect);
-			player.AddDrawnChild(AttackEffect, asd.ChildManagementMode.RegistrationToLayer | asd.ChildManagementMode.Disposal | asd.ChildManagementMode.IsUpdated, asd.ChildTransformingMode.All, asd.ChildDrawingMode.DrawingPriority);
+			var effect = new AttackEffect(player.Scene.EffectAtlas, param.Attack.Effect);
+			player.AddDrawnChild(effect, asd.ChildManagementMode.RegistrationToLayer | asd.ChildManagementMode.Disposal | asd.ChildManagementMode.IsUpdated, asd.ChildTransformingMode.All, asd.ChildDrawingMode.DrawingPriority);
 			yield return 0;
 			for (var i = 1; i <= param.Attack.Interval; i++) {
 				if (i == param.Attack.Delay) {
