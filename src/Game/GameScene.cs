@@ -391,7 +391,7 @@ namespace Together.Game
                 // to face each other. Players at equal X get no new input.
                 if (player.Position.X > player.Partner.Position.X) PlayerControllers[player.Id] = new Input(InputState.Free, InputState.Free, InputState.Push, InputState.Free, InputState.Free, InputState.Free, InputState.Free);
                 if (player.Position.X < player.Partner.Position.X) PlayerControllers[player.Id] = new Input(InputState.Free, InputState.Free, InputState.Free, InputState.Push, InputState.Free, InputState.Free, InputState.Free);
-                player.OnGoalCircle = true;
+                player.IsOnGoalCircle = true;
             }
             yield return false;
 

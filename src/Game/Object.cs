@@ -127,7 +127,7 @@ namespace Together.Game
         float ParamGravity;
         private System.Collections.Generic.IEnumerator<bool> AutoRunCoroutine;
 
-        public bool OnGoalCircle { get; set; }
+        public bool IsOnGoalCircle { get; set; }
         public bool AutoRunning { get; private set; }
         public bool IsWasted { get; private set; }
 
@@ -253,7 +253,7 @@ namespace Together.Game
                     MovingState = CharacterState.Jump;
                     vel.Y = -JumpVelocity.Y;
                     Gravity = ParamGravity;
-                    if (!OnGoalCircle) Resource.PlaySe(@"SE\Jump2.ogg");
+                    if (!IsOnGoalCircle) Resource.PlaySe(@"SE\Jump2.ogg");
                 }
             }
             else
@@ -290,7 +290,7 @@ namespace Together.Game
                     MovingState = CharacterState.Jump;
                     vel.Y = -JumpVelocity.Y;
                     Gravity = ParamGravity;
-                    if (!OnGoalCircle) Resource.PlaySe(@"SE\Jump2.ogg");
+                    if (!IsOnGoalCircle) Resource.PlaySe(@"SE\Jump2.ogg");
                 }
             }
             else
